@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using TripsNMilesHost.RAPI;
 using Xunit;
 
@@ -10,13 +12,16 @@ namespace TripsNMilesHost.Tests
     public class DeviceJobTests
     {
         const string DeviceFolder = "device";
+        byte[] m_bigFile = new byte[10000];
 
         public DeviceJobTests()
         {
             if (Directory.Exists(DeviceFolder))
                 Directory.Delete(DeviceFolder, true);
-            Directory.CreateDirectory(DeviceFolder);
+            Directory.CreateDirectory(Path.Combine(DeviceFolder, "sub"));
             File.WriteAllText(Path.Combine(DeviceFolder, "a.txt"), "a");
+            new Random(1).NextBytes(m_bigFile);
+            File.WriteAllBytes(Path.Combine(DeviceFolder, "big.bin"), m_bigFile);
         }
 
         [Fact]
@@ -32,10 +37,43 @@ namespace TripsNMilesHost.Tests
         }
 
         [Fact]
-        public void ConnectFailsWithNoDeviceFolder()
+        public void NoDeviceFolderFailsToConnect()
         {
             Directory.Delete(DeviceFolder, true);
             Assert.False(CeFileSystem.Connect());
+
+            CeResult oRtn = CeFileSystem.CopyFromDevice(@"\a.txt", "copy.txt");
+            Assert.False(oRtn.Connected);
+            Assert.Equal(RAPIResultCode.Connect_Error, oRtn.ResultCode);
+        }
+
+        [Fact]
+        public void FindAllFilesListsADeviceFolder()
+        {
+            Assert.True(CeFileSystem.Connect());
+            var files = CeFileSystem.FindAllFiles(@"\*.*", FindAllOption.None).OrderBy(f => f.Name).ToList();
+            Assert.Equal(new[] { "a.txt", "big.bin", "sub" }, files.Select(f => f.Name));
+            Assert.Equal(new long[] { 1, 10000 }, files.Take(2).Select(f => f.Size));
+            Assert.Equal(new[] { false, false, true }, files.Select(f => f.Attributes.HasFlag(FileAttributes.Directory)));
+
+            Assert.Equal("sub", Assert.Single(CeFileSystem.FindAllFiles(@"\*.*", FindAllOption.FoldersOnly)).Name);
+            Assert.Empty(CeFileSystem.FindAllFiles(@"\missing\*.*", FindAllOption.None));
+            CeFileSystem.Disconnect();
+        }
+
+        [Fact]
+        public void CopyFromDeviceCopiesAFileLargerThanItsBuffer()
+        {
+            CeResult oRtn = CeFileSystem.CopyFromDevice(@"\big.bin", "copy.bin");
+            Assert.True(oRtn.Success);
+            Assert.Equal(m_bigFile, File.ReadAllBytes("copy.bin"));
+        }
+
+        [Fact]
+        public void CopyFromDeviceReportsWhatWentWrong()
+        {
+            Assert.Equal(RAPIResultCode.File_Not_Found_Error, CeFileSystem.CopyFromDevice(@"\missing.bin", "copy.bin").ResultCode);
+            Assert.Equal(RAPIResultCode.Write_Error, CeFileSystem.CopyFromDevice(@"\big.bin", "missing/copy.bin").ResultCode);
         }
     }
 }

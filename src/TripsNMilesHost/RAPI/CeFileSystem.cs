@@ -90,9 +90,8 @@ namespace TripsNMilesHost.RAPI
                 for (int count = 0; count < pdwFoundCount; count++)
                 {
                     // Each record is located by stepping the returned array pointer by the
-                    // marshalled size of CE_FIND_DATA; the int cast truncates addresses above 32
-                    // bits.
-                    IntPtr pCe_find_data = (IntPtr)((int)ppFindDataArray + (count * Marshal.SizeOf(ce_find_data)));
+                    // marshalled size of CE_FIND_DATA, on the whole 64-bit address.
+                    IntPtr pCe_find_data = (IntPtr)((long)ppFindDataArray + (count * Marshal.SizeOf(ce_find_data)));
                     CeFileInfo curr = new CeFileInfo(pCe_find_data);
                     fileInfo.Add(curr);
                 }
