@@ -27,6 +27,12 @@ typedef struct
 static int m_pipe[2] = { -1, -1 };
 static int m_connected;
 
+static const char *device_root(void)
+{
+    const char *root = getenv("RAPI_DEVICE_ROOT");
+    return root ? root : "device";
+}
+
 static size_t convert(const char *to, const char *from, const void *in, size_t inlen, void *out, size_t outlen)
 {
     iconv_t cd = iconv_open(to, from);
@@ -40,8 +46,7 @@ static size_t convert(const char *to, const char *from, const void *in, size_t i
 /* Maps a device path such as \My Documents\a.txt onto the device folder. */
 static void local_path(const uint16_t *device_path, char *path, size_t size)
 {
-    const char *root = getenv("RAPI_DEVICE_ROOT");
-    size_t len = 0, n = snprintf(path, size, "%s/", root ? root : "device");
+    size_t len = 0, n = snprintf(path, size, "%s/", device_root());
     while (device_path[len])
         len++;
     n += convert("UTF-8", "UTF-16LE", device_path, len * 2, path + n, size - n - 1);
@@ -69,12 +74,11 @@ int CeRapiUninit(void)
 /* The init event is the read end of a pipe, signalled at once where the device folder exists. */
 int CeRapiInitEx(RAPIINIT *pRapiInit)
 {
-    const char *root = getenv("RAPI_DEVICE_ROOT");
     struct stat st;
     CeRapiUninit();
     if (pipe(m_pipe) != 0)
         return -1;
-    m_connected = stat(root ? root : "device", &st) == 0 && S_ISDIR(st.st_mode);
+    m_connected = stat(device_root(), &st) == 0 && S_ISDIR(st.st_mode);
     if (m_connected)
         write(m_pipe[1], "", 1);
     pRapiInit->heRapiInit = (void *)(intptr_t)m_pipe[0];
