@@ -71,18 +71,20 @@ int CeRapiUninit(void)
     return 0;
 }
 
-/* The init event is the read end of a pipe, signalled at once where the device folder exists. */
+/* The init event is the read end of a pipe, signalled at once where the device folder exists; where
+   that path is not a folder, it is signalled with a failed init outcome. */
 int CeRapiInitEx(RAPIINIT *pRapiInit)
 {
     struct stat st;
     CeRapiUninit();
     if (pipe(m_pipe) != 0)
         return -1;
-    m_connected = stat(device_root(), &st) == 0 && S_ISDIR(st.st_mode);
-    if (m_connected)
+    int found = stat(device_root(), &st) == 0;
+    m_connected = found && S_ISDIR(st.st_mode);
+    if (found)
         write(m_pipe[1], "", 1);
     pRapiInit->heRapiInit = (void *)(intptr_t)m_pipe[0];
-    pRapiInit->hrRapiInit = 0;
+    pRapiInit->hrRapiInit = m_connected ? 0 : (int)0x80004005;
     return 0;
 }
 

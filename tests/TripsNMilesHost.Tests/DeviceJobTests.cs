@@ -45,6 +45,11 @@ namespace TripsNMilesHost.Tests
             CeResult oRtn = CeFileSystem.CopyFromDevice(@"\a.txt", "copy.txt");
             Assert.False(oRtn.Connected);
             Assert.Equal(RAPIResultCode.Connect_Error, oRtn.ResultCode);
+
+            File.WriteAllText(DeviceFolder, "");
+            bool bConnected = CeFileSystem.Connect();
+            File.Delete(DeviceFolder);
+            Assert.False(bConnected);
         }
 
         [Fact]
@@ -74,6 +79,7 @@ namespace TripsNMilesHost.Tests
         {
             Assert.Equal(RAPIResultCode.File_Not_Found_Error, CeFileSystem.CopyFromDevice(@"\missing.bin", "copy.bin").ResultCode);
             Assert.Equal(RAPIResultCode.Write_Error, CeFileSystem.CopyFromDevice(@"\big.bin", "missing/copy.bin").ResultCode);
+            Assert.Equal(RAPIResultCode.Read_Error, CeFileSystem.CopyFromDevice(@"\sub", "copy.bin").ResultCode);
         }
     }
 }

@@ -46,14 +46,15 @@ namespace TripsNMilesHost.RAPI
             {
                 rapiInit = (Win32.RAPI.RAPIINIT)Marshal.PtrToStructure(ptrRapiInit, rapiInit.GetType());
                 // Wait up to 5000 ms for the device to signal that initialization finished; any
-                // wait result other than zero makes Connect return false after releasing RAPI.
+                // wait result or init outcome other than zero makes Connect return false after releasing RAPI.
                 int nWaitResult = Win32.Kernel32.WaitForSingleObject(rapiInit.heRapiInit, 5000);
                 // The init outcome is read back from the unmanaged copy after the wait, since the
                 // device writes it there rather than into the managed struct.
-                result = rapiInit.hrRapiInit;
+                result = ((Win32.RAPI.RAPIINIT)Marshal.PtrToStructure(ptrRapiInit, rapiInit.GetType())).hrRapiInit;
 
                 Marshal.DestroyStructure(ptrRapiInit, rapiInit.GetType());
-                if (nWaitResult != ERROR_SUCCESS)
+                Marshal.FreeHGlobal(ptrRapiInit);
+                if (nWaitResult != ERROR_SUCCESS || result != ERROR_SUCCESS)
                 {
                     Win32.RAPI.CeRapiUninit();
                     return false;
@@ -62,6 +63,7 @@ namespace TripsNMilesHost.RAPI
             else
             {
                 Marshal.DestroyStructure(ptrRapiInit, rapiInit.GetType());
+                Marshal.FreeHGlobal(ptrRapiInit);
                 return false;
             }
 
@@ -77,8 +79,8 @@ namespace TripsNMilesHost.RAPI
         {
             List<CeFileInfo> fileInfo = new List<CeFileInfo>();
 
-            // Adds 0xff to the caller's option flags before passing them to CeFindAllFiles.
-            uint dwOptions = (uint)option + 0xff;
+            // Sets the 0xff flags on top of the caller's option flags before passing them to CeFindAllFiles.
+            uint dwOptions = (uint)option | 0xff;
             uint pdwFoundCount;
             int hr = 0;
             IntPtr ppFindDataArray = IntPtr.Zero;
@@ -133,7 +135,8 @@ namespace TripsNMilesHost.RAPI
                         byte[] bytes = new byte[buffersize];
 
                         //init the read
-                        Win32.RAPI.CeReadFile(ptrHandle, bytes, buffersize, ref bytesRead, 0);
+                        if (Win32.RAPI.CeReadFile(ptrHandle, bytes, buffersize, ref bytesRead, 0) == 0)
+                            oRtn.AddErrorMsg("Error reading from file - copy operation aborted.", RAPIResultCode.Read_Error);
 
                         while (bytesRead > 0)
                         {
