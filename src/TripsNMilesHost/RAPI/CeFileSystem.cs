@@ -46,7 +46,8 @@ namespace TripsNMilesHost.RAPI
             {
                 rapiInit = (Win32.RAPI.RAPIINIT)Marshal.PtrToStructure(ptrRapiInit, rapiInit.GetType());
                 // Wait up to 5000 ms for the device to signal that initialization finished; any
-                // wait result or init outcome other than zero makes Connect return false after releasing RAPI.
+                // wait result or init outcome other than zero makes Connect return false after
+                // releasing RAPI.
                 int nWaitResult = Win32.Kernel32.WaitForSingleObject(rapiInit.heRapiInit, 5000);
                 // The init outcome is read back from the unmanaged copy after the wait, since the
                 // device writes it there rather than into the managed struct.
@@ -79,7 +80,7 @@ namespace TripsNMilesHost.RAPI
         {
             List<CeFileInfo> fileInfo = new List<CeFileInfo>();
 
-            // Sets the 0xff flags on top of the caller's option flags before passing them to CeFindAllFiles.
+            // ORs 0xff into the caller's option flags before passing them to CeFindAllFiles.
             uint dwOptions = (uint)option | 0xff;
             uint pdwFoundCount;
             int hr = 0;

@@ -1,7 +1,7 @@
 namespace TripsNMilesHost.RAPI
 {
     /// <summary>
-    /// CeFindAllFiles' filter flags; FindAllFiles adds 0xff, which asks for every field.
+    /// CeFindAllFiles' filter flags; FindAllFiles ORs in 0xff, which asks for every field.
     /// </summary>
     public enum FindAllOption : uint
     {
