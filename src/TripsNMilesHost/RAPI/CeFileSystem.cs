@@ -88,12 +88,11 @@ namespace TripsNMilesHost.RAPI
             hr = Win32.RAPI.CeFindAllFiles(strPath, dwOptions, out pdwFoundCount, out ppFindDataArray);
             if(hr == ERROR_SUCCESS)
             {
-                Win32.RAPI.CE_FIND_DATA ce_find_data = new Win32.RAPI.CE_FIND_DATA();
                 for (int count = 0; count < pdwFoundCount; count++)
                 {
                     // Each record is located by stepping the returned array pointer by the
-                    // marshalled size of CE_FIND_DATA, on the whole 64-bit address.
-                    IntPtr pCe_find_data = (IntPtr)((long)ppFindDataArray + (count * Marshal.SizeOf(ce_find_data)));
+                    // marshalled size of CE_FIND_DATA.
+                    IntPtr pCe_find_data = ppFindDataArray + count * Marshal.SizeOf<Win32.RAPI.CE_FIND_DATA>();
                     CeFileInfo curr = new CeFileInfo(pCe_find_data);
                     fileInfo.Add(curr);
                 }
